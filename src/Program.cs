@@ -39,9 +39,7 @@ namespace DBOptimization
 				string sDestDBPassword = configFileIn.GetValue("DestDBPassword");
 				if (!string.IsNullOrEmpty(sDestDBPassword))
 				{
-					// The destination password is appended to the source connection string, so
-					// when both are set the string holds two password entries.
-					connectionString += " password=" + sDestDBPassword + ";";
+					sDestDataSource += " password=" + sDestDBPassword + ";";
 				}
 				
 				using (SqlCeEngine engine = new SqlCeEngine(connectionString))
@@ -101,8 +99,7 @@ namespace DBOptimization
 			{
 				return filePath;
 			}
-			// CodeBase is a URI, which is why the ':' test below comes first.
-			string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 			// A colon is taken as an absolute path and returned unchanged.
 			if (-1 != filePath.IndexOf(":"))
 			{

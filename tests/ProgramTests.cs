@@ -137,6 +137,37 @@ namespace DBOptimization.Tests
 		}
 
 		[Fact]
+		public void CompactGivesTheDestinationItsOwnPassword()
+		{
+			Act("CreateDatabase", "FileName", InFolder("a.sdf"), "SourceDBPassword", "source");
+			AssertSucceeded(Act("Compact", "FileName", InFolder("a.sdf"), "SourceDBPassword", "source",
+				"DestDBFilePath", InFolder("b.sdf"), "DestDBPassword", "dest"));
+			AssertSucceeded(Act("Verify", "FileName", InFolder("b.sdf"), "SourceDBPassword", "dest"));
+		}
+
+		[Fact]
+		public void RelativeInAndOutFilesAreTakenFromTheProgramsFolder()
+		{
+			string name = Guid.NewGuid().ToString("N");
+			string inFile = Path.Combine(Path.GetDirectoryName(typeof(Arguments).Assembly.Location), name + ".in");
+			DBConfigFile configIn = new DBConfigFile();
+			configIn.WriteValue("FileName", InFolder("a.sdf"));
+			configIn.WriteFile(inFile);
+			try
+			{
+				Assert.Equal(0, Run("-action", "CreateDatabase", "-in", "./" + name + ".in", "-out", "./" + name + ".out"));
+				DBConfigFile configOut = new DBConfigFile();
+				configOut.ReadFile(Path.ChangeExtension(inFile, ".out"));
+				AssertSucceeded(configOut);
+			}
+			finally
+			{
+				File.Delete(inFile);
+				File.Delete(Path.ChangeExtension(inFile, ".out"));
+			}
+		}
+
+		[Fact]
 		public void ReadFileSkipsBlankLinesCutsValuesAtEqualsAndFailsOnADuplicateKey()
 		{
 			File.WriteAllText(InFolder("read.cfg"), "\r\nFileName=a=b\r\n\r\nMaxDBSize=\r\n", Encoding.Unicode);
