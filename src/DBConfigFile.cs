@@ -57,9 +57,9 @@ namespace DBOptimization
 
 			foreach (string line in lines)
 			{
-				// Only the first two non-empty pieces count, so a value containing '=' is cut at
-				// that '='. "=x" yields key "x" with an empty value.
-				IList words = ClearSplit(line.Split('='));
+				// Only the first '=' splits the line, so a value may contain '='.
+				// "=x" yields key "x" with an empty value.
+				IList words = ClearSplit(line.Split(new char[] { '=' }, 2));
 				string key = words.Count > 0 ? words[0].ToString() : null;
 				string value = words.Count > 1 ? words[1].ToString() : "";
 

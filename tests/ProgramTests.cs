@@ -167,12 +167,12 @@ namespace DBOptimization.Tests
 		}
 
 		[Fact]
-		public void ReadFileSkipsBlankLinesCutsValuesAtEqualsAndFailsOnADuplicateKey()
+		public void ReadFileSkipsBlankLinesKeepsEqualsInValuesAndFailsOnADuplicateKey()
 		{
 			File.WriteAllText(InFolder("read.cfg"), "\r\nFileName=a=b\r\n\r\nMaxDBSize=\r\n", Encoding.Unicode);
 			DBConfigFile config = new DBConfigFile();
 			config.ReadFile(InFolder("read.cfg"));
-			Assert.Equal("a", config.GetValue("FileName"));
+			Assert.Equal("a=b", config.GetValue("FileName"));
 			Assert.Equal("", config.GetValue("MaxDBSize"));
 
 			File.WriteAllText(InFolder("read.cfg"), "FileName=a\r\nFileName=b\r\n", Encoding.Unicode);
